@@ -1,0 +1,41 @@
+using NovelGeneralCreatorNS;
+
+namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
+{
+    /// <summary>
+    /// Factory that the host uses to create this activity by class name.
+    /// </summary>
+    class NovelGFCreator : INovelGeneralCreator
+    {
+        private string[] SupportClassNames = new string[] {
+                 "NovelQCIntrinsicCountRateCharacteristicActivity"
+        };
+
+        public string[] GFClassList
+        {
+            get
+            {
+                return SupportClassNames;
+            }
+
+            set
+            {
+            }
+        }
+
+        public object CreateObject(string strClassName)
+        {
+            object pObject = null;
+            // An unknown class name returns null.
+            switch (strClassName)
+            {
+                case "NovelQCIntrinsicCountRateCharacteristicActivity":
+                    NovelGeneralActivity.NovelGeneralActivity pGFactory = new NovelQCIntrinsicCountRateCharacteristicActivity();
+                    pObject = pGFactory;
+                    break;
+            }
+
+            return pObject;
+        }
+    }
+}
