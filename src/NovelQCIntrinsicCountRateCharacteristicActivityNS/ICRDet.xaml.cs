@@ -284,7 +284,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
         public void LoadImage()
         {
             // Only the first instance is shown; with no instances the old image is left in place.
-            if (CurrentProcessUnit == null || CurrentProcessUnit.ListInstance.Count() == 0)
+            if (CurrentProcessUnit == null || !(CurrentProcessUnit.ListInstance?.Count() > 0))
             {
                 return;
             }
