@@ -83,7 +83,6 @@ namespace NovelGeneralActivity
         }
 
         public string Name { get; }
-        public bool Done { get; set; }
     }
 
     /// <summary>
@@ -112,10 +111,6 @@ namespace NovelGeneralActivity
 
         public void RestartStep(int nStep)
         {
-            for (int i = nStep; i < _activityProcessingStep.Count; i++)
-            {
-                _activityProcessingStep[i].Done = false;
-            }
             _currentProcessingStepIndex = nStep;
             while (_currentProcessingStepIndex < _activityProcessingStep.Count)
             {
@@ -129,11 +124,10 @@ namespace NovelGeneralActivity
         }
 
         /// <summary>
-        /// Marks the current step done and moves to the next.
+        /// The current step is done: moves to the next.
         /// </summary>
         protected virtual int DataProcessingStep()
         {
-            _activityProcessingStep[_currentProcessingStepIndex].Done = true;
             _currentProcessingStepIndex++;
             return 0;
         }
