@@ -106,13 +106,13 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
         /// </summary>
         private void ShowOrHideFull(bool bFull)
         {
-            // The second argument is the hide flag, so passing true hides the full-window rows.
+            // The second argument is the hide flag, so passing true hides the 20% rows.
             // The full and 20% pairs always take opposite flags, which means only one pair is ever
             // visible.
-            QCValueTable.HideValueData("C_Max_Full", bFull);
-            QCValueTable.HideValueData("C_Lose20_Full", bFull);
-            QCValueTable.HideValueData("C_Max_20", !bFull);
-            QCValueTable.HideValueData("C_Lose20_20", !bFull);
+            QCValueTable.HideValueData("C_Max_Full", !bFull);
+            QCValueTable.HideValueData("C_Lose20_Full", !bFull);
+            QCValueTable.HideValueData("C_Max_20", bFull);
+            QCValueTable.HideValueData("C_Lose20_20", bFull);
         }
 
         /// <summary>

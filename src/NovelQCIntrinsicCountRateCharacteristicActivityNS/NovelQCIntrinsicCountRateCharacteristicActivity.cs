@@ -233,6 +233,8 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                                 bool bSecondInstFlag = false;
                                 if (m_listOriInputer[2].DataType.DataSourceType == eDataSourceType.Series)
                                 {
+                                    if (m_listOriInputer[2].DataSource == null)
+                                        return 0;
                                     NovelSeries series = m_listOriInputer[2].DataSource.DataBody as NovelSeries;
                                     if (series != null && series.GetInstanceCount() >= 1 && series.GetInstanceAt(0) != null)
                                     {
@@ -243,6 +245,8 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                                 else if (m_listOriInputer[2].DataType.DataSourceType == eDataSourceType.Instance)
                                 {
 
+                                    if (m_listOriInputer[2].DataSource == null)
+                                        return 0;
                                     secondBkgInst = m_listOriInputer[2].DataSource.DataBody as NovelInstance;
                                     bSecondInstFlag = true;
                                 }
