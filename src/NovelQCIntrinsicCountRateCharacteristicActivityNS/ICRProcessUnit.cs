@@ -17,7 +17,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
     {
         private int m_nDetNum = 1;
         INovelActivity m_Activity;
-        NovelImageObjectNS.NovelInstance m_backgrountInputInst = null;
+        NovelImageObjectNS.NovelInstance m_backgroundInputInst = null;
         List<NovelImageObjectNS.NovelInstance> m_listInputInst = null;
 
         public INovelActivity Activity { get => m_Activity; set => m_Activity = value; }
@@ -26,16 +26,16 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
 
         ICRParam m_icrParam = new ICRParam();
         IntPtr m_Algorithm = IntPtr.Zero;
-        ICRResultsParam m_icrRusultsParam = new ICRResultsParam();
-        public ICRResultsParam ICRResults { get => m_icrRusultsParam; }
+        ICRResultsParam m_icrResultsParam = new ICRResultsParam();
+        public ICRResultsParam ICRResults { get => m_icrResultsParam; }
 
         public ICRProcessUnit()
         {
             Debug.WriteLine("ICRProcessUnit Begin");
-            var strNlmsPath = "IntrinsicCountRateCharacteristic";
+            var strAlgorithmName = "IntrinsicCountRateCharacteristic";
             // The algorithm handle is created per unit, so each detector unit owns its own handle
             // and must call Release before the wrapper DLL is unloaded.
-            m_Algorithm = AlgorithWrapper.InitAlgorith(strNlmsPath, "", "QualityControlIndex");
+            m_Algorithm = AlgorithWrapper.InitAlgorith(strAlgorithmName, "", "QualityControlIndex");
             Debug.WriteLine("ICRProcessUnit end");
         }
 
@@ -50,7 +50,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
         {
             // The background and at least one source instance are required; PrepareParam reads
             // m_listInputInst[0] without its own check.
-            if (m_backgrountInputInst == null || m_listInputInst == null || m_listInputInst.Count == 0)
+            if (m_backgroundInputInst == null || m_listInputInst == null || m_listInputInst.Count == 0)
             {
                 return false;
             }
@@ -75,8 +75,8 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
 
         bool Calculate(String strParFilePath)
         {
-            var _tagResult = AlgorithWrapper.Calculate(m_Algorithm, strParFilePath, "", 0);
-            if (_tagResult != 0)
+            var nResult = AlgorithWrapper.Calculate(m_Algorithm, strParFilePath, "", 0);
+            if (nResult != 0)
             {
                 MessageBox.Show("计算出错， 请查找问题");
                 return false;
@@ -107,41 +107,41 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             Marshal.Copy(iOutputImg, arrayData, 0, nDataLength);
 
             // 最大观测计数率
-            m_icrRusultsParam.fC_Max = float.Parse(arrayData[nCurrentIndex++].ToString("#0.0000"));
+            m_icrResultsParam.fC_Max = float.Parse(arrayData[nCurrentIndex++].ToString("#0.0000"));
             // 最大计数率
-            m_icrRusultsParam.fR_Max = float.Parse(arrayData[nCurrentIndex++].ToString("#0.0000"));
+            m_icrResultsParam.fR_Max = float.Parse(arrayData[nCurrentIndex++].ToString("#0.0000"));
             // 20%计数丢失时的观测率
-            m_icrRusultsParam.fC_Lose20 = float.Parse(arrayData[nCurrentIndex++].ToString("#0.0000"));
+            m_icrResultsParam.fC_Lose20 = float.Parse(arrayData[nCurrentIndex++].ToString("#0.0000"));
             // 20%。。。 时的计数率
-            m_icrRusultsParam.fR_Lose20 = float.Parse(arrayData[nCurrentIndex++].ToString("#0.0000"));
+            m_icrResultsParam.fR_Lose20 = float.Parse(arrayData[nCurrentIndex++].ToString("#0.0000"));
             // 观测计数率 
-            m_icrRusultsParam.listObsvCountRate.Clear();
+            m_icrResultsParam.listObsvCountRate.Clear();
             for (int i = 0; i < m_icrParam.nNumberOfPoints; i++)
             {
-                m_icrRusultsParam.listObsvCountRate.Add(arrayData[nCurrentIndex++]);
+                m_icrResultsParam.listObsvCountRate.Add(arrayData[nCurrentIndex++]);
             }
             // 计数率
-            m_icrRusultsParam.listRealCountRate.Clear();
+            m_icrResultsParam.listRealCountRate.Clear();
             for (int i = 0; i < m_icrParam.nNumberOfPoints; i++)
             {
-                m_icrRusultsParam.listRealCountRate.Add(arrayData[nCurrentIndex++]);
+                m_icrResultsParam.listRealCountRate.Add(arrayData[nCurrentIndex++]);
             }
             // 20%计数丢失时的观测计数率
-            m_icrRusultsParam.listObsvCountRate_Lose20.Clear();
+            m_icrResultsParam.listObsvCountRate_Lose20.Clear();
             for (int i = 0; i < m_icrParam.nNumberOfPoints; i++)
             {
-                m_icrRusultsParam.listObsvCountRate_Lose20.Add(arrayData[nCurrentIndex++]);
+                m_icrResultsParam.listObsvCountRate_Lose20.Add(arrayData[nCurrentIndex++]);
             }
             // 未丢失计数时的观测计数率
-            m_icrRusultsParam.listObsvCountRate_WithoutLose.Clear();
+            m_icrResultsParam.listObsvCountRate_WithoutLose.Clear();
             for (int i = 0; i < m_icrParam.nNumberOfPoints; i++)
             {
-                m_icrRusultsParam.listObsvCountRate_WithoutLose.Add(arrayData[nCurrentIndex++]);
+                m_icrResultsParam.listObsvCountRate_WithoutLose.Add(arrayData[nCurrentIndex++]);
             }
 
             // Results are tagged with the detector number given in SetInputData so the panel can
             // tell the two detectors apart.
-            m_icrRusultsParam.nDetectorSn = m_nDetNum;
+            m_icrResultsParam.nDetectorSn = m_nDetNum;
             return bTagOK;
         }
 
@@ -158,7 +158,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                 return false;
             string strIso = "";
             param.fHalfLifePeriod = ShareLibraryWPF.DcmFun.GetIsotopHalfLifeToS(firstInstance, ref strIso);
-            m_icrRusultsParam.strIsotope = strIso;
+            m_icrResultsParam.strIsotope = strIso;
 
             // 计算点数
             m_icrParam.nNumberOfPoints = 0;
@@ -195,7 +195,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             List<float> listCnt = new List<float>();
             // The background count goes first, so the count list is one entry longer than the
             // number of source frames.
-            if (!GetImgDataCnt(ref listCnt, m_backgrountInputInst))
+            if (!GetImgDataCnt(ref listCnt, m_backgroundInputInst))
             {
                 return false;
             }
@@ -251,7 +251,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             string strBeginTime = "0";
             // Frame duration is in milliseconds; dividing by 1000 gives whole seconds, dropping
             // any fraction.
-            string strEndTime = (Utils2020.utils.getActualFrameDuration(m_backgrountInputInst) / 1000).ToString();
+            string strEndTime = (Utils2020.utils.getActualFrameDuration(m_backgroundInputInst) / 1000).ToString();
 
             listTimeInfo.Add(strBeginTime);
             listTimeInfo.Add(strEndTime);
@@ -353,9 +353,9 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             return true;
         }
 
-        public void SetInputData(NovelImageObjectNS.NovelInstance backgrountInst, List<NovelImageObjectNS.NovelInstance> listInst, int nDetNum, bool bTime)
+        public void SetInputData(NovelImageObjectNS.NovelInstance backgroundInst, List<NovelImageObjectNS.NovelInstance> listInst, int nDetNum, bool bTime)
         {
-            m_backgrountInputInst = backgrountInst;
+            m_backgroundInputInst = backgroundInst;
             m_listInputInst = listInst;
             m_nDetNum = nDetNum;
 
@@ -386,7 +386,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                 m_listInputInst = templs;
             }
 
-            NovelImageObjectNS.NovelInstance inst = backgrountInst;
+            NovelImageObjectNS.NovelInstance inst = backgroundInst;
             // Falls back to the background for date and isotope when there are no source
             // instances.
             if (listInst.Count >= 1)
@@ -394,10 +394,10 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
 
             if (inst != null)
             {
-                m_icrRusultsParam.dtQC = Utils2020.utils.getAcquisitionDateTime(inst);
+                m_icrResultsParam.dtQC = Utils2020.utils.getAcquisitionDateTime(inst);
                 string strIsotope = "";
                 float fHalf = ShareLibraryWPF.DcmFun.GetIsotopHalfLifeToS(inst, ref strIsotope);
-                m_icrRusultsParam.strIsotope = strIsotope;
+                m_icrResultsParam.strIsotope = strIsotope;
             }
         }
 
@@ -408,18 +408,18 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                 return false;
             }
             List<DicomFileAPI.NMDetectorItem> listDets = inst.nMDetectorModule.listDetectorInfoSQ;
-            int nDetIndexIndex = m_nDetNum;
+            int nDetIndex = m_nDetNum;
             // With only one detector in the file, its frames are always read as detector 1,
             // whatever m_nDetNum is.
             if (1 == listDets.Count)
             {
-                nDetIndexIndex = 1;
+                nDetIndex = 1;
             }
             ushort uWidth = inst.Width;
             ushort uHeight = inst.Height;
             long nCount = inst.GetFrameCount() / listDets.Count;
 
-            List<NovelImageObjectNS.NovelFrame> listFrames = inst.GetFrame_NM(-1, nDetIndexIndex, -1, -1, -1, -1, -1, -1, -1);
+            List<NovelImageObjectNS.NovelFrame> listFrames = inst.GetFrame_NM(-1, nDetIndex, -1, -1, -1, -1, -1, -1, -1);
             // The frame count returned for this detector must equal the per-detector frame count,
             // or the counts would not match the time entries.
             if (listFrames == null || nCount != listFrames.Count)
@@ -445,9 +445,9 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             return true;
         }
 
-        public void UpdateCollectionMethod(bool bCopperMehtod)
+        public void UpdateCollectionMethod(bool bCopperMethod)
         {
-            int nCopper = bCopperMehtod ? 1 : 0;
+            int nCopper = bCopperMethod ? 1 : 0;
             // 1 selects the copper method and 0 the other one. This takes effect only when the
             // next Calculate writes the parameter file.
             m_icrParam.nCollectionMethod = nCopper;
@@ -460,23 +460,23 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                 return false;
             }
             List<DicomFileAPI.NMDetectorItem> listDets = inst.nMDetectorModule.listDetectorInfoSQ;
-            int nDetIndexIndex = m_nDetNum;
+            int nDetIndex = m_nDetNum;
             if (1 == listDets.Count)
             {
-                nDetIndexIndex = 1;
+                nDetIndex = 1;
             }
             ushort uWidth = inst.Width;
             ushort uHeight = inst.Height;
             long nCount = inst.GetFrameCount() / listDets.Count;
 
-            List<NovelImageObjectNS.NovelFrame> listFrames = inst.GetFrame_NM(-1, nDetIndexIndex, -1, -1, -1, -1, -1, -1, -1);
+            List<NovelImageObjectNS.NovelFrame> listFrames = inst.GetFrame_NM(-1, nDetIndex, -1, -1, -1, -1, -1, -1, -1);
             if (listFrames == null || nCount != listFrames.Count)
             {
                 return false;
             }
 
             int nImgLen = Convert.ToInt32(uWidth * uHeight * nCount);
-            float[] imgAngle = new float[nImgLen];
+            float[] fImgData = new float[nImgLen];
 
             for (int i = 0; i < nCount; i++)
             {
@@ -487,12 +487,12 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                 }
                 for (int j = 0; j < uWidth * uHeight; j++)
                 {
-                    imgAngle[i * uWidth * uHeight + j] = dataUs[j];
+                    fImgData[i * uWidth * uHeight + j] = dataUs[j];
                 }
             }
 
             byteImgData = new byte[nImgLen * 4];
-            Buffer.BlockCopy(imgAngle, 0, byteImgData, 0, byteImgData.Length);
+            Buffer.BlockCopy(fImgData, 0, byteImgData, 0, byteImgData.Length);
             return true;
         }
 

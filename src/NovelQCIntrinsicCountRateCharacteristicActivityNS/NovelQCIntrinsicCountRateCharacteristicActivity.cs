@@ -40,15 +40,15 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
 
         public override int Init()
         {
-            int _tagResult = base.Init();
-            if (_tagResult == 0)
+            int nResult = base.Init();
+            if (nResult == 0)
             {
                 _ActivityDisplayWidget = new ICRPanel();
                 _ActivityDisplayWidget.Activity = this;
                 m_firstDetProcessUnit.Activity = this;
                 m_secondDetProcessUnit.Activity = this;
             }
-            return _tagResult;
+            return nResult;
         }
 
         public override void Uninit()
@@ -287,19 +287,19 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                 case 1:
                     {
                         // Without the panel no detector is calculated, and the step moves on.
-                        ICRPanel pDetctorPanel = ActivityDisplayWidget as ICRPanel;
-                        if (pDetctorPanel == null)
+                        ICRPanel pDetectorPanel = ActivityDisplayWidget as ICRPanel;
+                        if (pDetectorPanel == null)
                         {
                             break;
                         }
-                        if (pDetctorPanel.IsFirstDetSelected())
+                        if (pDetectorPanel.IsFirstDetSelected())
                         {
                             // A failure on detector 1 returns before detector 2 is tried.
                             if (!m_firstDetProcessUnit.Calculate()) return 0;
                             OnCustomPanelCommand(ActivityCommandDefine.UpdateDet1QCResult, null);
                         }
 
-                        if (pDetctorPanel.IsSecondDetSelected())
+                        if (pDetectorPanel.IsSecondDetSelected())
                         {
                             if (!m_secondDetProcessUnit.Calculate()) return 0;
                             OnCustomPanelCommand(ActivityCommandDefine.UpdateDet2QCResult, null);
