@@ -18,8 +18,7 @@ namespace NovelGeneralFactoryNS
         /// </summary>
         public INovelGeneralCreator CreateGFCreator()
         {
-            NovelGFCreator newCreator = new NovelGFCreator();
-            return newCreator;
+            return new NovelGFCreator();
         }
     }
 }

@@ -232,8 +232,8 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             {
                 PointC NewPoint = new PointC();
                 // X坐标应当是真实计数率，Y坐标为为观测计数率
-                NewPoint.X = Convert.ToDouble(list_CurvesX[i]);
-                NewPoint.Y = Convert.ToDouble(list_CurvesY[i]);
+                NewPoint.X = list_CurvesX[i];
+                NewPoint.Y = list_CurvesY[i];
 
                 // 添加到点的集合中
                 CurvePointCollection.Add(NewPoint);

@@ -41,7 +41,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
 
         public void Release()
         {
-            bool bRet = AlgorithWrapper.UnloadAlgorith(m_Algorithm);
+            AlgorithWrapper.UnloadAlgorith(m_Algorithm);
             // Zeroing the handle after unload keeps later calls from reusing a released handle.
             m_Algorithm = IntPtr.Zero;
         }
@@ -69,8 +69,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             }
 
 
-            bool bRet = Calculate(strParFilePath);
-            return bRet;
+            return Calculate(strParFilePath);
         }
 
         bool Calculate(String strParFilePath)
@@ -100,10 +99,8 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             // The order of reads below must match this layout: C max, R max, C at 20% loss, R at
             // 20% loss, then observed, real, 20%-loss and no-loss curves.
             float[] arrayData = new float[nDataLength];
-            bool bTagOK = false;
 
             int nCurrentIndex = 0;
-            bTagOK = true;
             Marshal.Copy(iOutputImg, arrayData, 0, nDataLength);
 
             // 最大观测计数率
@@ -142,7 +139,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             // Results are tagged with the detector number given in SetInputData so the panel can
             // tell the two detectors apart.
             m_icrResultsParam.nDetectorSn = m_nDetNum;
-            return bTagOK;
+            return true;
         }
 
         bool PrepareParam(ref ICRParam param, ref string strParFilePath)
@@ -323,7 +320,6 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
 
             var phaseInfoList = pNMDynamFileInterface.fodicomNMPhaseModule.GetPhaseInfoSQ();
             int nBeginTimeS = 0;
-            int nCount = 0;
             for (int i = 0; i < phaseInfoList.Count; i++)
             {
                 var item = phaseInfoList[i];
@@ -343,7 +339,6 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                     // second is dropped.
                     listTimeInfo.Add((nBeginTimeSCurr / 1000).ToString());
                     listTimeInfo.Add((nEndTimeSCurr / 1000).ToString());
-                    nCount++;
                 }
                 // This moves the running start past the whole phase before the next PhaseDelay is
                 // added.
@@ -360,30 +355,27 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             m_nDetNum = nDetNum;
 
             // Optional bubble sort by acquisition time. It reorders the caller's list in place,
-            // because templs is that same list.
+            // which m_listInputInst also holds.
             if (bTime && listInst.Count >= 2)
             {
                 //按时间排序 动态序列和静态序列
 
-                var templs = listInst;
-                for (int i = 0; i < templs.Count - 1; i++)
+                for (int i = 0; i < listInst.Count - 1; i++)
                 {
-                    for (int j = 0; j < templs.Count - 1 - i; j++)
+                    for (int j = 0; j < listInst.Count - 1 - i; j++)
                     {
-                        DateTime beginInfo = Utils2020.utils.getAcquisitionDateTime(templs[j]);
-                        DateTime endInfo = Utils2020.utils.getAcquisitionDateTime(templs[j + 1]);
+                        DateTime beginInfo = Utils2020.utils.getAcquisitionDateTime(listInst[j]);
+                        DateTime endInfo = Utils2020.utils.getAcquisitionDateTime(listInst[j + 1]);
 
-                        TimeSpan timeSpan = endInfo - beginInfo;
                         if (DateTime.Compare(beginInfo, endInfo) > 0)
                         {
-                            var temp = templs[j];
-                            templs[j] = templs[j + 1];
-                            templs[j + 1] = temp;
+                            var temp = listInst[j];
+                            listInst[j] = listInst[j + 1];
+                            listInst[j + 1] = temp;
 
                         }
                     }
                 }
-                m_listInputInst = templs;
             }
 
             NovelImageObjectNS.NovelInstance inst = backgroundInst;
@@ -396,7 +388,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             {
                 m_icrResultsParam.dtQC = Utils2020.utils.getAcquisitionDateTime(inst);
                 string strIsotope = "";
-                float fHalf = ShareLibraryWPF.DcmFun.GetIsotopHalfLifeToS(inst, ref strIsotope);
+                ShareLibraryWPF.DcmFun.GetIsotopHalfLifeToS(inst, ref strIsotope);
                 m_icrResultsParam.strIsotope = strIsotope;
             }
         }

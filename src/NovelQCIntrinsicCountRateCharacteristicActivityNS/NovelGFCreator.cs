@@ -30,8 +30,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             switch (strClassName)
             {
                 case "NovelQCIntrinsicCountRateCharacteristicActivity":
-                    NovelGeneralActivity.NovelGeneralActivity pGFactory = new NovelQCIntrinsicCountRateCharacteristicActivity();
-                    pObject = pGFactory;
+                    pObject = new NovelQCIntrinsicCountRateCharacteristicActivity();
                     break;
             }
 
