@@ -92,41 +92,38 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
                         // 两系列 28个数据
                         if (m_listOriInputer.Count >= 14)  // DDlist
                         {
-                            if (m_listOriInputer.Count >= 14)
+                            if (m_listOriInputer[0].DataType.DataSourceType == eDataSourceType.Series)
                             {
-                                if (m_listOriInputer[0].DataType.DataSourceType == eDataSourceType.Series)
+                                if (m_listOriInputer[0].DataSource == null)
+                                    return 0;
+                                NovelSeries series = m_listOriInputer[0].DataSource.DataBody as NovelSeries;
+                                if (series != null && series.GetInstanceCount() >= 1 && series.GetInstanceAt(0) != null)
                                 {
-                                    if (m_listOriInputer[0].DataSource == null)
+                                    firstBkgInst = series.GetInstanceAt(0);
+                                }
+                                else
+                                    return 0;
+                            }
+
+                            // Sources that are not series, or that are empty series, are
+                            // skipped, so the list may hold fewer than 13 entries.
+                            for (int i = 1; i < 14; i++)
+                            {
+                                if (m_listOriInputer[i].DataType.DataSourceType == eDataSourceType.Series)
+                                {
+                                    if (m_listOriInputer[i].DataSource == null)
                                         return 0;
-                                    NovelSeries series = m_listOriInputer[0].DataSource.DataBody as NovelSeries;
+                                    NovelSeries series = m_listOriInputer[i].DataSource.DataBody as NovelSeries;
                                     if (series != null && series.GetInstanceCount() >= 1 && series.GetInstanceAt(0) != null)
                                     {
-                                        firstBkgInst = series.GetInstanceAt(0);
-                                    }
-                                    else
-                                        return 0;
-                                }
-
-                                // Sources that are not series, or that are empty series, are
-                                // skipped, so the list may hold fewer than 13 entries.
-                                for (int i = 1; i < 14; i++)
-                                {
-                                    if (m_listOriInputer[i].DataType.DataSourceType == eDataSourceType.Series)
-                                    {
-                                        if (m_listOriInputer[i].DataSource == null)
-                                            return 0;
-                                        NovelSeries series = m_listOriInputer[i].DataSource.DataBody as NovelSeries;
-                                        if (series != null && series.GetInstanceCount() >= 1 && series.GetInstanceAt(0) != null)
-                                        {
-                                            NovelInstance inst = series.GetInstanceAt(0);
-                                            listFirstDetInput.Add(inst);
-                                        }
+                                        NovelInstance inst = series.GetInstanceAt(0);
+                                        listFirstDetInput.Add(inst);
                                     }
                                 }
-                                // Here the order of the inputers is kept as given, with no time
-                                // sort.
-                                m_firstDetProcessUnit.SetInputData(firstBkgInst, listFirstDetInput, 1, false);
                             }
+                            // Here the order of the inputers is kept as given, with no time
+                            // sort.
+                            m_firstDetProcessUnit.SetInputData(firstBkgInst, listFirstDetInput, 1, false);
                             if (m_listOriInputer.Count >= 28)
                             {
 
