@@ -97,7 +97,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             var activity = Activity as NovelGeneralActivity.NovelGeneralActivity;
             if (activity != null)
             {
-                activity.OnCustomPanelCommand("ReCalc", null);
+                activity.OnCustomPanelCommand(NovelQCIntrinsicCountRateCharacteristicActivity.ActivityCommandDefine.ReCalc_Command, null);
             }
         }
 
@@ -155,7 +155,7 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             var activity = Activity as NovelGeneralActivity.NovelGeneralActivity;
             if (activity != null)
             {
-                activity.OnCustomPanelCommand("ReCalc", null);
+                activity.OnCustomPanelCommand(NovelQCIntrinsicCountRateCharacteristicActivity.ActivityCommandDefine.ReCalc_Command, null);
             }
         }
 

@@ -84,13 +84,13 @@ namespace NovelQCIntrinsicCountRateCharacteristicActivityNS
             // Unknown or empty update strings, including the default "", do nothing.
             switch (updateContent)
             {
-                case "Update_Image":
+                case NovelQCIntrinsicCountRateCharacteristicActivity.ActivityCommandDefine.UpdateImage:
                     LoadImage();
                     break;
-                case "Update_Det1QCResult":
+                case NovelQCIntrinsicCountRateCharacteristicActivity.ActivityCommandDefine.UpdateDet1QCResult:
                     UpdateDet1QCResults();
                     break;
-                case "Update_Det2QCResult":
+                case NovelQCIntrinsicCountRateCharacteristicActivity.ActivityCommandDefine.UpdateDet2QCResult:
                     UpdateDet2QCResults();
                     break;
             }
